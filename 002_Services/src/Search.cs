@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using DomainModel;
+using Iveonik.Stemmers;
+
+namespace Services
+{
+    public class Search
+    {
+        public event EventHandler TitleCalculate;
+        public event EventHandler SnippedCalculate;
+
+        public Search WordTitleCount(SearchEngineResult result)
+        {
+            var tasks = new Task[result.Snippeds.Count];
+            var index = 0;
+            foreach (var snippet in result.Snippeds)
+            {
+                var s = snippet;
+                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(s.Title, result.SearchString))
+                    .ContinueWith(
+                        c =>
+                            {
+                                s.WordTitleCount = c.Result;
+                                result.WordTitleCount = 1;
+                            });
+                index++;
+            }
+            Task.WaitAll(tasks);
+            return this;
+        }
+
+        public Search WordTitleCountN(SearchEngineResult result)
+        {
+            var tasks = new Task[result.Snippeds.Count];
+            var index = 0;
+            foreach (var snippet in result.Snippeds)
+            {
+                var s = snippet;
+                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(s.Title, result.SearchString))
+                    .ContinueWith(
+                        c =>
+                        {
+                            s.WordTitleCountN = c.Result;
+                            result.WordTitleCountN = 1;
+                        });
+                index++;
+            }
+            Task.WaitAll(tasks);
+            return this;
+        }
+
+        public Search WordTitleCountAll(SearchEngineResult result)
+        {
+            var tasks = new Task[result.Snippeds.Count];
+            var index = 0;
+            foreach (var snippet in result.Snippeds)
+            {
+                var s = snippet;
+                tasks[index] = Task.Factory.StartNew(() => AllWordExists(s.Title, result.SearchString))
+                    .ContinueWith(
+                        c =>
+                        {
+                            s.WordTitleCountAll = c.Result;
+                            result.WordTitleCountAll = 1;
+                        });
+                index++;
+            }
+            Task.WaitAll(tasks);
+            return this;
+        }
+
+        public Search WordSnippedCount(SearchEngineResult result)
+        {
+            var tasks = new Task[result.Snippeds.Count];
+            var index = 0;
+            foreach (var snippet in result.Snippeds)
+            {
+                var s = snippet;
+                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(s.Text, result.SearchString))
+                    .ContinueWith(
+                        c =>
+                            {
+                                s.WordTextCount = c.Result;
+                                result.WordSnippedCount = 1;
+                            });
+                index++;
+            }
+            Task.WaitAll(tasks);
+            return this;
+        }
+        public Search WordSnippedCountN(SearchEngineResult result)
+        {
+            var tasks = new Task[result.Snippeds.Count];
+            var index = 0;
+            foreach (var snippet in result.Snippeds)
+            {
+                var s = snippet;
+                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(s.Text, result.SearchString))
+                    .ContinueWith(
+                        c =>
+                        {
+                            s.WordTextCountN = c.Result;
+                            result.WordSnippedCountN = 1;
+                        });
+                index++;
+            }
+            Task.WaitAll(tasks);
+            return this;
+        }
+
+        private int WordCount(string val, string search)
+        {
+            val = string.Join(" ", val.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).ToList());
+            search = string.Join(" ", search.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).ToList());
+            var pattern = search.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).Select(c => c + @"\w*\s");
+            var str = string.Join(" ", pattern);
+            str = str.Substring(0, str.LastIndexOf(@"\s"));
+            var r = new Regex(str, (RegexOptions.IgnoreCase | RegexOptions.IgnorePatternWhitespace));
+            var k = r.Matches(val);
+            return k.Count;
+        }
+
+        private int WordCountStimmer(string val, string search)
+        {
+            var stemmer = new RussianStemmer();
+
+            var str = Regex.Replace(Regex.Replace(val.ToLower(), @"\W", " "), @"\s+", " ").TrimStart(new char[] { ' ' });
+            var str1 = str.TrimEnd(new char[] { ' ' });
+
+            var arr = str1.Split(' ');
+
+            var resultWords = arr.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => new TData { Text=stemmer.Stem(c.ToString()), Id = 0 }).ToList();
+            for (var i = 0; i <= resultWords.Count - 1; i++)
+            {
+                resultWords[i].Id = i;
+            }
+
+            var resultWords1 = new List<TData>();
+            var str2 = Regex.Replace(Regex.Replace(search.ToLower(), @"\W", " "), @"\s+", " ").TrimStart(new char[] { ' ' });
+            var str3 = str2.TrimEnd(new char[] { ' ' });
+
+            var arr1 = str3.Split(' ');
+            var sss = arr1.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+
+            int result = 0;
+
+            var count = sss.Count - 1;
+
+            foreach (var word in sss)
+            {
+                var tword = word;
+                resultWords1.AddRange(resultWords.Where(c => c.Text == tword));
+            }
+            resultWords1 = resultWords1.OrderBy(c => c.Id).ToList();
+            for (var i = 0; i <= resultWords1.Count - 1; i++)
+            {
+                if ((i + count) <= resultWords1.Count - 1)
+                {
+                    if (resultWords1[i + count].Id - resultWords1[i].Id == count)
+                    {
+                        result++;
+                    }
+                }
+            }
+
+            return result;
+        }
+
+        private int AllWordExists(string val, string search)
+        {
+            var stemmer = new RussianStemmer();
+            val = string.Join(" ", val.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)));
+
+            var searchArr = search.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+
+            var result = true;
+            searchArr.ForEach(c => result &= val.IndexOf(c) >= 0);
+            if (!result)
+            {
+                return 0;
+            }
+            return 1;
+        }
+        private int NotAllWordExists(string val, string search)
+        {
+            var stemmer = new RussianStemmer();
+            val = string.Join(" ", val.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)));
+            var searchArr = search.ToLower().Split(' ').Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+
+            var result = false;
+            searchArr.ForEach(c => result |= val.IndexOf(c) >= 0);
+            if (!result)
+            {
+                return 0;
+            }
+            return 1;
+        }
+    }
+
+    public class TData
+    {
+        public int Id { get; set; }
+        public string Text { get; set; }
+    }
+}
