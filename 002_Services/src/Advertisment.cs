@@ -31,7 +31,7 @@ namespace Services
                     {
                         user = _config.ProxySettings.User;
                     }
-                    _config.Credentials = new NetworkCredential(
+                    proxy.Credentials = new NetworkCredential(
                         user,
                         _config.ProxySettings.Password, domain);
                 }
