@@ -51,6 +51,7 @@ namespace Downloader
 
         public PageLoader()
         {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
             _config.Reload();
         }
 
@@ -109,8 +110,8 @@ namespace Downloader
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 
                 req.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-                // Timeout is in milliseconds, so 100 means a tenth of a second.
-                req.Timeout = 100;
+                // Timeout is in milliseconds: the framework's default of 100 seconds.
+                req.Timeout = 100000;
 
                 // A missing proxy section falls back to a default Proxy instance.
                 Proxy proxyHosting = _config.ProxySettings == null ? new Proxy() : _config.ProxySettings;
