@@ -1,22 +1,20 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using DomainModel;
 
 namespace Tests
 {
-    /// <summary>
-    /// A small HTTP server on 127.0.0.1 for the tests: it keeps each request that it gets, head and
-    /// body, and answers it with what the test makes of it.
-    /// </summary>
+    // An HTTP server on 127.0.0.1 for the tests: it keeps each request, head and body, and answers it
+    // with what the test makes of it.
     public sealed class TestServer : IDisposable
     {
-        public const string Credentials = @"domain\name:secret";
+        private const string User = @"domain\name", Password = "secret";
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly Func<string, byte[]> _respond;
         public readonly List<string> Requests = new List<string>();
@@ -36,22 +34,16 @@ namespace Tests
             return Encoding.ASCII.GetBytes(head).Concat(body).ToArray();
         }
 
-        /// <summary>
-        /// A proxy that asks for Basic credentials until it gets <see cref="Credentials"/>.
-        /// </summary>
+        // A proxy that asks for Basic credentials until it gets User and Password.
         public static Func<string, byte[]> Proxy(Func<string, byte[]> respond)
         {
-            var header = "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(Credentials));
+            var header = "Proxy-Authorization: Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(User + ":" + Password));
             return r => r.Contains(header) ? respond(r) : Reply("407 Proxy Authentication Required", new byte[0], "Proxy-Authenticate: Basic realm=\"test\"\r\n");
         }
 
-        /// <summary>
-        /// Saves the proxy setting at this server, with the user and password of <see cref="Credentials"/> when asked.
-        /// </summary>
         public void SaveAsProxy(MyConfigSection config, bool withUser)
         {
-            var user = Credentials.Split(':');
-            config.ProxySettings = new Proxy { UseProxy = true, HostWithPort = "127.0.0.1:" + Port, User = withUser ? user[0] : null, Password = user[1] };
+            config.ProxySettings = new Proxy { UseProxy = true, HostWithPort = "127.0.0.1:" + Port, User = withUser ? User : null, Password = Password };
             config.Save();
         }
 
@@ -62,32 +54,30 @@ namespace Tests
                 using (var client = await _listener.AcceptTcpClientAsync())
                 {
                     var stream = client.GetStream();
-                    var data = new List<byte>();
-                    var buffer = new byte[8192];
-                    string request;
-                    int read;
-                    do
+                    var reader = new StreamReader(stream);
+                    var request = new StringBuilder();
+                    var length = 0;
+                    for (var line = await reader.ReadLineAsync(); !string.IsNullOrEmpty(line); line = await reader.ReadLineAsync())
                     {
-                        read = await stream.ReadAsync(buffer, 0, buffer.Length);
-                        data.AddRange(buffer.Take(read));
-                        request = Encoding.UTF8.GetString(data.ToArray());
+                        request.Append(line + "\r\n");
+                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
+                        {
+                            length = int.Parse(line.Substring(15));
+                        }
                     }
-                    while (read > 0 && !IsWhole(request, data.Count));
+                    var body = new char[length];
+                    if (length > 0)
+                    {
+                        await reader.ReadBlockAsync(body, 0, length);
+                    }
                     lock (Requests)
                     {
-                        Requests.Add(request);
+                        Requests.Add(request.Append(body).ToString());
                     }
-                    var reply = _respond(request);
+                    var reply = _respond(Requests.Last());
                     await stream.WriteAsync(reply, 0, reply.Length);
                 }
             }
-        }
-
-        private static bool IsWhole(string request, int bytes)
-        {
-            var head = request.IndexOf("\r\n\r\n");
-            var length = Regex.Match(request, @"Content-Length: (\d+)", RegexOptions.IgnoreCase);
-            return head >= 0 && bytes - head - 4 >= (length.Success ? int.Parse(length.Groups[1].Value) : 0);
         }
 
         public void Dispose()
@@ -96,9 +86,7 @@ namespace Tests
         }
     }
 
-    /// <summary>
-    /// The saved settings of the test run, put back as they were when disposed.
-    /// </summary>
+    // The saved settings of the test run, put back as they were when disposed.
     public sealed class SavedSettings : IDisposable
     {
         public readonly MyConfigSection Config = new MyConfigSection();
