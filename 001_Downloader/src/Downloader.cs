@@ -138,7 +138,7 @@ namespace Downloader
                     }
                 }
 
-                var resp = (HttpWebResponse)req.GetResponse();
+                using var resp = (HttpWebResponse)req.GetResponse();
                 Stream respStream = resp.GetResponseStream();
 
                 if (resp.ContentEncoding.ToLower().Contains("gzip"))
@@ -150,7 +150,7 @@ namespace Downloader
                     respStream = new DeflateStream(respStream, CompressionMode.Decompress);
                 }
 
-                StreamReader readerStream = new StreamReader(respStream, enc);
+                using StreamReader readerStream = new StreamReader(respStream, enc);
                 return readerStream.ReadToEnd();
 
             }
