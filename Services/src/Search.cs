@@ -19,12 +19,11 @@ namespace Services
             var index = 0;
             foreach (var snippet in result.Snippeds)
             {
-                var s = snippet;
-                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(s.Title, result.SearchString))
+                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(snippet.Title, result.SearchString))
                     .ContinueWith(
                         c =>
                             {
-                                s.WordTitleCount = c.Result;
+                                snippet.WordTitleCount = c.Result;
                                 result.WordTitleCount = 1;
                             });
                 index++;
@@ -39,12 +38,11 @@ namespace Services
             var index = 0;
             foreach (var snippet in result.Snippeds)
             {
-                var s = snippet;
-                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(s.Title, result.SearchString))
+                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(snippet.Title, result.SearchString))
                     .ContinueWith(
                         c =>
                         {
-                            s.WordTitleCountN = c.Result;
+                            snippet.WordTitleCountN = c.Result;
                             result.WordTitleCountN = 1;
                         });
                 index++;
@@ -59,12 +57,11 @@ namespace Services
             var index = 0;
             foreach (var snippet in result.Snippeds)
             {
-                var s = snippet;
-                tasks[index] = Task.Factory.StartNew(() => AllWordExists(s.Title, result.SearchString))
+                tasks[index] = Task.Factory.StartNew(() => AllWordExists(snippet.Title, result.SearchString))
                     .ContinueWith(
                         c =>
                         {
-                            s.WordTitleCountAll = c.Result;
+                            snippet.WordTitleCountAll = c.Result;
                             result.WordTitleCountAll = 1;
                         });
                 index++;
@@ -79,12 +76,11 @@ namespace Services
             var index = 0;
             foreach (var snippet in result.Snippeds)
             {
-                var s = snippet;
-                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(s.Text, result.SearchString))
+                tasks[index] = Task.Factory.StartNew(() => WordCountStimmer(snippet.Text, result.SearchString))
                     .ContinueWith(
                         c =>
                             {
-                                s.WordTextCount = c.Result;
+                                snippet.WordTextCount = c.Result;
                                 result.WordSnippedCount = 1;
                             });
                 index++;
@@ -98,12 +94,11 @@ namespace Services
             var index = 0;
             foreach (var snippet in result.Snippeds)
             {
-                var s = snippet;
-                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(s.Text, result.SearchString))
+                tasks[index] = Task.Factory.StartNew(() => NotAllWordExists(snippet.Text, result.SearchString))
                     .ContinueWith(
                         c =>
                         {
-                            s.WordTextCountN = c.Result;
+                            snippet.WordTextCountN = c.Result;
                             result.WordSnippedCountN = 1;
                         });
                 index++;
@@ -152,8 +147,7 @@ namespace Services
 
             foreach (var word in sss)
             {
-                var tword = word;
-                resultWords1.AddRange(resultWords.Where(c => c.Text == tword));
+                resultWords1.AddRange(resultWords.Where(c => c.Text == word));
             }
             resultWords1 = resultWords1.OrderBy(c => c.Id).ToList();
             for (var i = 0; i <= resultWords1.Count - 1; i++)
