@@ -36,7 +36,6 @@ namespace Services
                         _config.ProxySettings.Password, domain);
                 }
             }
-            var guid = _config.SerialNumber;
 
             if (_config.SerialNumber.ToString().StartsWith("0000"))
             {

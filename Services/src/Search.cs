@@ -128,7 +128,7 @@ namespace Services
 
             var arr = str1.Split(' ');
 
-            var resultWords = arr.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => new TData { Text=stemmer.Stem(c.ToString()), Id = 0 }).ToList();
+            var resultWords = arr.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => new TData { Text=stemmer.Stem(c), Id = 0 }).ToList();
             for (var i = 0; i <= resultWords.Count - 1; i++)
             {
                 resultWords[i].Id = i;
@@ -139,7 +139,7 @@ namespace Services
             var str3 = str2.TrimEnd(new char[] { ' ' });
 
             var arr1 = str3.Split(' ');
-            var sss = arr1.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+            var sss = arr1.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => stemmer.Stem(c)).ToList();
 
             int result = 0;
 
@@ -169,7 +169,7 @@ namespace Services
             var stemmer = new RussianStemmer();
             val = string.Join(" ", val.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)));
 
-            var searchArr = search.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+            var searchArr = search.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c)).ToList();
 
             var result = true;
             searchArr.ForEach(c => result &= val.IndexOf(c) >= 0);
@@ -183,7 +183,7 @@ namespace Services
         {
             var stemmer = new RussianStemmer();
             val = string.Join(" ", val.ToLower().Split(' ').SkipWhile(c => string.IsNullOrWhiteSpace(c)));
-            var searchArr = search.ToLower().Split(' ').Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c.ToString())).ToList();
+            var searchArr = search.ToLower().Split(' ').Where(c => !string.IsNullOrWhiteSpace(c)).Select(c => stemmer.Stem(c)).ToList();
 
             var result = false;
             searchArr.ForEach(c => result |= val.IndexOf(c) >= 0);
