@@ -134,27 +134,27 @@ namespace Services
                 resultWords[i].Id = i;
             }
 
-            var resultWords1 = new List<TData>();
+            var foundWords = new List<TData>();
             var str2 = Regex.Replace(Regex.Replace(search.ToLower(), @"\W", " "), @"\s+", " ").TrimStart(new char[] { ' ' });
             var str3 = str2.TrimEnd(new char[] { ' ' });
 
             var arr1 = str3.Split(' ');
-            var sss = arr1.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => stemmer.Stem(c)).ToList();
+            var searchWords = arr1.SkipWhile(c => string.IsNullOrEmpty(c)).Select(c => stemmer.Stem(c)).ToList();
 
             int result = 0;
 
-            var count = sss.Count - 1;
+            var count = searchWords.Count - 1;
 
-            foreach (var word in sss)
+            foreach (var word in searchWords)
             {
-                resultWords1.AddRange(resultWords.Where(c => c.Text == word));
+                foundWords.AddRange(resultWords.Where(c => c.Text == word));
             }
-            resultWords1 = resultWords1.OrderBy(c => c.Id).ToList();
-            for (var i = 0; i <= resultWords1.Count - 1; i++)
+            foundWords = foundWords.OrderBy(c => c.Id).ToList();
+            for (var i = 0; i <= foundWords.Count - 1; i++)
             {
-                if ((i + count) <= resultWords1.Count - 1)
+                if ((i + count) <= foundWords.Count - 1)
                 {
-                    if (resultWords1[i + count].Id - resultWords1[i].Id == count)
+                    if (foundWords[i + count].Id - foundWords[i].Id == count)
                     {
                         result++;
                     }
